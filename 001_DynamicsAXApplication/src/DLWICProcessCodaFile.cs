@@ -469,6 +469,14 @@ namespace Dynamics.AX.Application
         }
 
         /// <summary>
+        /// Imports one statement for the bank account with the CODA import mapping of the parameters.
+        /// </summary>
+        private static void codaImportStatement(BankAccountTable _bankAccountTable, System.IO.MemoryStream _stream)
+        {
+            DLWICImportCodaFileWithERFormatConfiguration.import(_bankAccountTable, DLWICParameters.find().CodaModelMappingId, _stream);
+        }
+
+        /// <summary>
         /// Builds "company_account_statement". For example, company C1, account ACC1 and statement
         /// 007 give "C1_ACC1_007".
         /// </summary>
