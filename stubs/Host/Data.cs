@@ -86,7 +86,12 @@ namespace Microsoft.Dynamics.Ax.Xpp
                 case DateTime t: return t.ToString("yyyy-MM-dd'T'HH:mm:ss.fffffff'Z'", CultureInfo.InvariantCulture);
                 case Enum e: return Convert.ToInt64(e);
                 case object[] c: return new JsonArray(c.Select(ToJson).ToArray());
-                default: return JsonValue.Create(value);
+                case bool b: return b;
+                case string s: return s;
+                case long l: return l;
+                case int i: return i;
+                case IConvertible c when IsNumber(c): return Convert.ToDecimal(c);
+                default: return value.ToString();
             }
         }
     }
