@@ -3,8 +3,8 @@
  * record named on the current company, fetches the client secret and both certificates from key
  * vault records in the configured company, and builds the service once. Each API method then waits
  * synchronously on SDK tasks and, apart from getRefreshToken, first exchanges the stored refresh
- * token for a fresh access token. Payment upload and report listing write the newly issued refresh
- * token and its expiry back to the connection record before using the token. Report listing keeps
+ * token for a fresh access token, and writes the newly issued refresh token and its expiry back to
+ * the connection record before using the token, since the server accepts each refresh token once. Report listing keeps
  * only reports whose file format is in a set taken from reconciliation format rows and the
  * parameters.
  */
@@ -253,6 +253,7 @@ namespace Dynamics.AX.Application
                 Task<Token> tokenTask = ((ITokenProvider)client.TokenService).GetToken(refreshToken, cancellationToken);
                 tokenTask.Wait();
                 Token token = tokenTask.Result;
+                updateRefreshToken(token);
 
                 Task reportTask = client.AccountReports.Get(token, _reportId, _stream, cancellationToken);
                 reportTask.Wait();
@@ -290,6 +291,7 @@ namespace Dynamics.AX.Application
             Task<Token> tokenTask = ((ITokenProvider)client.TokenService).GetToken(refreshToken, cancellationToken);
             tokenTask.Wait();
             Token token = tokenTask.Result;
+            updateRefreshToken(token);
 
             Task<BulkPaymentInitiationRequest> requestTask = client.BulkPaymentInitiationRequests.Get(token, _paymentRequestId, cancellationToken);
             requestTask.Wait();
