@@ -64,6 +64,21 @@ namespace Tests
             return http.GetAsync(ApiUrl + "oauth2/authorize?client_id=" + clientId + "&redirect_uri=" + redirect).Result.Headers.Location.ToString();
         }
 
+        /// <summary>Writes the tables with "API" replaced by the server's URL, then signs the company's connection in through the form.</summary>
+        public void Connect(string tablesJson, string company)
+        {
+            File.WriteAllText(Tables, tablesJson.Replace("API", ApiUrl));
+            Run(company, "open-connection", SignIn(company));
+        }
+
+        /// <summary>Tables with connection MAIN (client-1, page size 2) for company be01, and format CODA to import.</summary>
+        public const string ConnectedTables = @"{
+  ""CompanyInfo"": [ { ""dataAreaId"": ""be01"", ""DLWICConnectionId"": ""MAIN"" }, { ""dataAreaId"": ""be02"" } ],
+  ""DLWICAdvBankReconciliationFormat"": [ { ""dataAreaId"": ""be01"", ""IsabelConnectFormat"": ""CODA"" } ],
+  ""DLWICConnection"": [ { ""dataAreaId"": ""be01"", ""ConnectionId"": ""MAIN"", ""ClientId"": ""client-1"", ""ApiUrl"": ""API"",
+      ""RequestPageSize"": 2, ""ErrorRetryCount"": 0, ""ErrorRetrySeconds"": 0, ""KeyVaultDataAreaId"": ""be01"", ""ClientSecretKeyVaultName"": ""S"" } ],
+  ""KeyVaultCertificateTable"": [ { ""dataAreaId"": ""be01"", ""Name"": ""S"", ""Secret"": ""secret-1"" } ]";
+
         public void Dispose()
         {
             server?.Dispose();
