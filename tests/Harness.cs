@@ -65,10 +65,10 @@ namespace Tests
         }
 
         /// <summary>Writes the tables with "API" replaced by the server's URL, then signs the company's connection in through the form.</summary>
-        public void Connect(string tablesJson, string company)
+        public string Connect(string tablesJson, string company)
         {
             File.WriteAllText(Tables, tablesJson.Replace("API", ApiUrl));
-            Run(company, "open-connection", SignIn(company));
+            return Run(company, "open-connection", SignIn(company));
         }
 
         /// <summary>Tables with connection MAIN (client-1, page size 2) for company be01, and format CODA to import.</summary>
