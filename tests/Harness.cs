@@ -71,7 +71,7 @@ namespace Tests
             return Run(company, "open-connection", SignIn(company));
         }
 
-        /// <summary>Tables with connection MAIN (client-1, page size 2) for company be01, and format CODA to import.</summary>
+        /// <summary>Tables with connection MAIN (client-1, page size 2) for company be01, and format CODA to import; open, so callers add tables and the closing brace.</summary>
         public const string ConnectedTables = @"{
   ""CompanyInfo"": [ { ""dataAreaId"": ""be01"", ""DLWICConnectionId"": ""MAIN"" }, { ""dataAreaId"": ""be02"" } ],
   ""DLWICAdvBankReconciliationFormat"": [ { ""dataAreaId"": ""be01"", ""IsabelConnectFormat"": ""CODA"" } ],
