@@ -87,7 +87,11 @@ namespace DLWICExample
                 case "download-report" when args.Length == 2:
                     using (FileStream stream = System.IO.File.Create(args[1]))
                     {
-                        DLWICConnector.construct().getAccountReport(args[0], stream);
+                        if (!DLWICConnector.construct().getAccountReport(args[0], stream))
+                        {
+                            Console.WriteLine("Report " + args[0] + " not downloaded");
+                            return 1;
+                        }
                     }
                     Console.WriteLine("Report " + args[0] + " written to " + args[1]);
                     return 0;

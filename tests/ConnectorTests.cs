@@ -29,7 +29,7 @@ namespace Tests
         {
             using Harness harness = Connected(("r1", "CODA", "content of r1"));
             string file = Path.Combine(harness.Folder, "out.cod");
-            harness.Run("be01", "download-report", "r1", file);
+            Assert.Contains("Report r1 written to", harness.Run("be01", "download-report", "r1", file));
             Assert.Equal("content of r1", File.ReadAllText(file));
         }
 

@@ -238,7 +238,8 @@ namespace Dynamics.AX.Application
 
         /// <summary>
         /// Downloads the report content into the caller's stream and rewinds the stream when it is
-        /// seekable, so the caller can read it from the start.
+        /// seekable, so the caller can read it from the start. Returns true once the content is
+        /// downloaded.
         /// </summary>
         public bool getAccountReport(string _reportId, Stream _stream)
         {
@@ -262,6 +263,7 @@ namespace Dynamics.AX.Application
                 {
                     _stream.Seek(0, SeekOrigin.Begin);
                 }
+                result = true;
             }
             catch (Exception exception)
             {

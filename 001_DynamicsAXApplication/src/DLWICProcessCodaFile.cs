@@ -249,16 +249,17 @@ namespace Dynamics.AX.Application
         /// </summary>
         private static void processConsolidatedCoda([System.Runtime.InteropServices.In()]FileUploadTemporaryStorageResult _file)
         {
+            StreamReader sr = null;
             try
             {
                 Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::processConsolidatedCoda", (uint)77);
                 // CLR interop permission is asserted while the .NET StreamReader is used and is
-                // reverted after the reader is closed.
+                // reverted after the reader is closed, also when a statement's import throws.
                 InteropPermission perm = (InteropPermission)((Microsoft.Dynamics.Ax.Xpp.XppObjectBase)(new InteropPermission(InteropKind.ClrInterop))).VerifyKernelClass();
                 ((Microsoft.Dynamics.Ax.Xpp.CodeAccessPermission)perm).assert();
 
                 
-                StreamReader sr = new StreamReader(_file.openResult());
+                sr = new StreamReader(_file.openResult());
                 // Priming read; the loop then reads the next line at its end, so each line is
                 // handled exactly once.
                 string line = sr.ReadLine();
@@ -327,14 +328,16 @@ namespace Dynamics.AX.Application
 
                     line = sr.ReadLine();
                 }
-                // The reader is closed and the permission reverted only on a normal exit from the
-                // loop.
-                sr.Close();
-                sr.Dispose();
-                Microsoft.Dynamics.Ax.Xpp.CodeAccessPermission.revertAssert();
             }
             finally
             {
+                // The reader is closed and the permission reverted on every exit from the loop.
+                if (sr != null)
+                {
+                    sr.Close();
+                    sr.Dispose();
+                }
+                Microsoft.Dynamics.Ax.Xpp.CodeAccessPermission.revertAssert();
                 Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::processConsolidatedCoda", (uint)77);
             }
         }
