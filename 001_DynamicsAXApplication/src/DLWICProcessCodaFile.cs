@@ -23,7 +23,7 @@ namespace Dynamics.AX.Application
     /// </para>
     /// </summary>
     
-    [Microsoft.Dynamics.Ax.Xpp.CompilerTypeAttribute((Microsoft.Dynamics.Ax.Xpp.CompilerElementType)(0))]
+    [Microsoft.Dynamics.Ax.Xpp.CompilerTypeAttribute(Microsoft.Dynamics.Ax.Xpp.CompilerElementType.@Class)]
     public partial class DLWICProcessCodaFile : Microsoft.Dynamics.Ax.Xpp.XppObjectBase
     { 
         /// <summary>
@@ -96,8 +96,8 @@ namespace Dynamics.AX.Application
             Microsoft.Dynamics.Ax.Xpp.XppPrePostArgs prePostArgs = default(Microsoft.Dynamics.Ax.Xpp.XppPrePostArgs);
             try
             {
-                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::main", (uint)10);
-                inPublisherScope = Microsoft.Dynamics.Ax.Xpp.ManagedSessionState.EnterPublisherScope(@"class:DLWICProcessCodaFile.main", (int)1, @"ixsalio");
+                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::main", 10);
+                inPublisherScope = Microsoft.Dynamics.Ax.Xpp.ManagedSessionState.EnterPublisherScope(@"class:DLWICProcessCodaFile.main", 1, @"ixsalio");
                 
                 // The argument bag is created only when a handler exists, and the post step reuses
                 // the bag the pre step built.
@@ -133,12 +133,12 @@ namespace Dynamics.AX.Application
             }
             finally
             {
-                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::main", (uint)10);
+                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::main", 10);
                 // Leaves the publisher scope only when it was entered, so a failure before entry
                 // does not unbalance the scope.
                 if (inPublisherScope)
                 {
-                    Microsoft.Dynamics.Ax.Xpp.ManagedSessionState.LeavePublisherScope(@"class:DLWICProcessCodaFile.main", (int)1, @"ixsalio");
+                    Microsoft.Dynamics.Ax.Xpp.ManagedSessionState.LeavePublisherScope(@"class:DLWICProcessCodaFile.main", 1, @"ixsalio");
                 }
             }
         }
@@ -190,8 +190,8 @@ namespace Dynamics.AX.Application
                 inPublisherScope = false;
                 try
                 {
-                    Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::run", (uint)23);
-                    inPublisherScope = Microsoft.Dynamics.Ax.Xpp.ManagedSessionState.EnterPublisherScope(@"class:DLWICProcessCodaFile.run", (int)1, @"ixsalio");
+                    Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::run", 23);
+                    inPublisherScope = Microsoft.Dynamics.Ax.Xpp.ManagedSessionState.EnterPublisherScope(@"class:DLWICProcessCodaFile.run", 1, @"ixsalio");
                     
                     if (runPreHandler != null || runPostHandler != null)
                     {
@@ -235,10 +235,10 @@ namespace Dynamics.AX.Application
             }
             finally
             {
-                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::run", (uint)23);
+                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::run", 23);
                 if (inPublisherScope)
                 {
-                    Microsoft.Dynamics.Ax.Xpp.ManagedSessionState.LeavePublisherScope(@"class:DLWICProcessCodaFile.run", (int)1, @"ixsalio");
+                    Microsoft.Dynamics.Ax.Xpp.ManagedSessionState.LeavePublisherScope(@"class:DLWICProcessCodaFile.run", 1, @"ixsalio");
                 }
             }
         }
@@ -252,18 +252,18 @@ namespace Dynamics.AX.Application
             StreamReader sr = null;
             try
             {
-                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::processConsolidatedCoda", (uint)77);
+                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::processConsolidatedCoda", 77);
                 // CLR interop permission is asserted while the .NET StreamReader is used and is
                 // reverted after the reader is closed, also when a statement's import throws.
-                InteropPermission perm = (InteropPermission)((Microsoft.Dynamics.Ax.Xpp.XppObjectBase)(new InteropPermission(InteropKind.ClrInterop))).VerifyKernelClass();
-                ((Microsoft.Dynamics.Ax.Xpp.CodeAccessPermission)perm).assert();
+                InteropPermission perm = (InteropPermission)new InteropPermission(InteropKind.ClrInterop).VerifyKernelClass();
+                perm.assert();
 
                 
                 sr = new StreamReader(_file.openResult());
                 // Priming read; the loop then reads the next line at its end, so each line is
                 // handled exactly once.
                 string line = sr.ReadLine();
-                string _codaCodRecord = Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.GetNullString();
+                string codaRecord = Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.GetNullString();
                 // A list exists even before the first type-0 record, so any lines before it are
                 // collected into this first list.
                 Microsoft.Dynamics.Ax.Xpp.List codaFile = new Microsoft.Dynamics.Ax.Xpp.List(Microsoft.Dynamics.Ax.Xpp.Types.String);
@@ -272,30 +272,30 @@ namespace Dynamics.AX.Application
                 string statementDate = Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.GetNullString();
                 // Set by a type-1 record so that the next line, whatever its type, supplies the
                 // statement date.
-                bool need2AddExtrLine2iiAccountStatement = false;
+                bool takeDateFromNextLine = false;
 
                 // ReadLine returns null at the end of the file, and both null and an empty string
                 // end the loop. A blank line therefore stops reading, and any records after it are
                 // ignored.
                 while (Microsoft.Dynamics.Ax.Xpp.TrueFalseHelper.TrueFalse(string.IsNullOrEmpty(line)) == false)
                 {
-                    _codaCodRecord = line;
+                    codaRecord = line;
                     
                     // Handled before the record type is checked, so the date comes from the line
                     // right after a type-1 record. For example, with records 0, 1, 2, 9 the date
                     // is read from the type-2 line.
-                    if (need2AddExtrLine2iiAccountStatement)
+                    if (takeDateFromNextLine)
                     {
                         // Six characters taken from position 116. The value stays in place until
                         // the next line that follows a type-1 record replaces it.
-                        statementDate = Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.Substr(_codaCodRecord, 116, 6);
-                        need2AddExtrLine2iiAccountStatement = false;
+                        statementDate = Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.Substr(codaRecord, 116, 6);
+                        takeDateFromNextLine = false;
                     }                    
                     
 
                     // The first character of the line decides the record type, and only "0", "1"
                     // and "9" change the state here.
-                    string codaRecordIdentificationNum = Microsoft.Dynamics.Ax.Xpp.EdtHelper.GetEdtStringTruncated(Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.Substr(_codaCodRecord, 0, 1), @"char");
+                    string codaRecordIdentificationNum = Microsoft.Dynamics.Ax.Xpp.EdtHelper.GetEdtStringTruncated(Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.Substr(codaRecord, 0, 1), @"char");
                     if (Microsoft.Dynamics.Ax.Xpp.EqualHelper.Equal(codaRecordIdentificationNum, @"0"))
                     {
                         // Starts a fresh list, so lines left over from the last group stay in the
@@ -306,13 +306,13 @@ namespace Dynamics.AX.Application
                     {
                         // Sixteen characters from position 6 are used as the IBAN, and three
                         // characters from position 126 are used as the statement number.
-                        iban = Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.Substr(_codaCodRecord, 6, 16);
-                        statementNumber = Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.Substr(_codaCodRecord, 126, 3);
-                        need2AddExtrLine2iiAccountStatement = true;
+                        iban = Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.Substr(codaRecord, 6, 16);
+                        statementNumber = Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.Substr(codaRecord, 126, 3);
+                        takeDateFromNextLine = true;
                     }
                     // Every line is added, including the opening type-0 and closing type-9
                     // records, so the list holds the whole single-account statement.
-                    codaFile.addEnd(_codaCodRecord);
+                    codaFile.addEnd(codaRecord);
                     // The list is not cleared here. Any lines between this record and the next
                     // type-0 record are added to it but are never written.
                     if (Microsoft.Dynamics.Ax.Xpp.EqualHelper.Equal(codaRecordIdentificationNum, @"9"))
@@ -338,7 +338,7 @@ namespace Dynamics.AX.Application
                     sr.Dispose();
                 }
                 Microsoft.Dynamics.Ax.Xpp.CodeAccessPermission.revertAssert();
-                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::processConsolidatedCoda", (uint)77);
+                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::processConsolidatedCoda", 77);
             }
         }
         /// <summary>
@@ -364,7 +364,7 @@ namespace Dynamics.AX.Application
         {
             try
             {
-                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::writeCodaFile", (uint)124);
+                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::writeCodaFile", 124);
                 if (useDefaultDate)
                 {
                     _Date = Global.dateNull();
@@ -385,8 +385,8 @@ namespace Dynamics.AX.Application
                     {
                         // Interop permission covers only the stream writes and is reverted before
                         // any table access.
-                        InteropPermission perm = (InteropPermission)((Microsoft.Dynamics.Ax.Xpp.XppObjectBase)(new InteropPermission(InteropKind.ClrInterop))).VerifyKernelClass();
-                        ((Microsoft.Dynamics.Ax.Xpp.CodeAccessPermission)perm).assert();
+                        InteropPermission perm = (InteropPermission)new InteropPermission(InteropKind.ClrInterop).VerifyKernelClass();
+                        perm.assert();
                         for (Microsoft.Dynamics.Ax.Xpp.ListIterator it = new Microsoft.Dynamics.Ax.Xpp.ListIterator(_lines); it.More(); it.Next())
                         {
                             swriter.WriteLine(it.Value());
@@ -444,12 +444,12 @@ namespace Dynamics.AX.Application
                 {
                     // Disposing the writer also closes the memory stream under it, which happens
                     // only after the import call has finished.
-                    if (swriter != null) ((System.IDisposable)(swriter)).Dispose();
+                    if (swriter != null) swriter.Dispose();
                 }
             }
             finally
             {
-                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::writeCodaFile", (uint)124);
+                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::writeCodaFile", 124);
             }
         }
         /// <summary>
@@ -488,13 +488,13 @@ namespace Dynamics.AX.Application
             string retval;
             try
             {
-                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::createFileName", (uint)170);
+                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::createFileName", 170);
                 retval = Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.strfmt(@"%1_%2_%3", _bankAccountTable.dataAreaId, _bankAccountTable.AccountID, _statementNum);
                 return retval;
             }
             finally
             {
-                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::createFileName", (uint)170);
+                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::createFileName", 170);
             }
         }
 
@@ -519,7 +519,7 @@ namespace Dynamics.AX.Application
             bool retval;
             try
             {
-                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::isBankCodaStatementAlreadyImported", (uint)187);
+                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::isBankCodaStatementAlreadyImported", 187);
                 if (useDefaultDate)
                 {
                     _Date = Global.dateNull();
@@ -534,12 +534,12 @@ namespace Dynamics.AX.Application
                 
 
                 Microsoft.Dynamics.Ax.Xpp.FieldList fieldList = new Microsoft.Dynamics.Ax.Xpp.FieldList();
-                int cLabelId;
+                int recIdFieldId;
 
                 // Only RecId is selected and only the first match is fetched, which is enough to
                 // tell whether any row exists.
-                cLabelId = Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.Fieldname2id(bankCodaAccountStatement.__tablehandle(), @"RecId");
-                fieldList.Add(cLabelId, 0);
+                recIdFieldId = Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.Fieldname2id(bankCodaAccountStatement.__tablehandle(), @"RecId");
+                fieldList.Add(recIdFieldId, 0);
                 bankCodaAccountStatement.AggregationList(fieldList);
 
                 bankCodaAccountStatement.FirstOnly();
@@ -547,7 +547,7 @@ namespace Dynamics.AX.Application
 
                 // The where clause matches the account id, the statement number and the date
                 // against the stored fields.
-                Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.Where(Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newBinNode(Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newBinNode(Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newFieldExpr(bankCodaAccountStatement, BankCodaAccountStatement.__k_AccountId_ID), new Microsoft.Dynamics.Ax.Xpp.valueNode(_bankAccountTable.AccountID), (int)18), Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newBinNode(Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newBinNode(Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newFieldExpr(bankCodaAccountStatement, BankCodaAccountStatement.__k_AccountStatementNum_ID), new Microsoft.Dynamics.Ax.Xpp.valueNode(_statementNum), (int)18), Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newBinNode(Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newFieldExpr(bankCodaAccountStatement, BankCodaAccountStatement.__k_AccountStatementDate_ID), new Microsoft.Dynamics.Ax.Xpp.valueNode(_Date), (int)18), (int)13), (int)13), bankCodaAccountStatement);
+                Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.Where(Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newBinNode(Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newBinNode(Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newFieldExpr(bankCodaAccountStatement, BankCodaAccountStatement.__k_AccountId_ID), new Microsoft.Dynamics.Ax.Xpp.valueNode(_bankAccountTable.AccountID), Microsoft.Dynamics.Ax.Xpp.BinOp.Equal), Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newBinNode(Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newBinNode(Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newFieldExpr(bankCodaAccountStatement, BankCodaAccountStatement.__k_AccountStatementNum_ID), new Microsoft.Dynamics.Ax.Xpp.valueNode(_statementNum), Microsoft.Dynamics.Ax.Xpp.BinOp.Equal), Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newBinNode(Microsoft.Dynamics.Ax.Xpp.PredefinedFunctions.newFieldExpr(bankCodaAccountStatement, BankCodaAccountStatement.__k_AccountStatementDate_ID), new Microsoft.Dynamics.Ax.Xpp.valueNode(_Date), Microsoft.Dynamics.Ax.Xpp.BinOp.Equal), Microsoft.Dynamics.Ax.Xpp.BinOp.LogicalAnd), Microsoft.Dynamics.Ax.Xpp.BinOp.LogicalAnd), bankCodaAccountStatement);
                 bankCodaAccountStatement.EndFind();
                 // RecId is zero when nothing was found, which counts as false, and any found row
                 // gives true.
@@ -556,7 +556,7 @@ namespace Dynamics.AX.Application
             }
             finally
             {
-                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::isBankCodaStatementAlreadyImported", (uint)187);
+                Microsoft.Dynamics.AX.XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit(@"xppSource://Source/BRALERIXIsabelConnector\AxClass_DLWICProcessCodaFile.xpp", @"Dynamics.AX.Application.DLWICProcessCodaFile::isBankCodaStatementAlreadyImported", 187);
                 // The table buffer is released in the finally block whether the lookup succeeds or
                 // throws.
                 if (bankCodaAccountStatement != null) bankCodaAccountStatement.dispose();
@@ -619,21 +619,20 @@ namespace Dynamics.AX.Application
                 // Reads the current position from the top of the session stack. With no stack or
                 // an empty stack, it falls straight through to the real body.
                 System.Collections.Generic.Stack<int> indexStack = DLWICProcessCodaFile.getMainChainStack();
-                System.Collections.Generic.Stack<int> has = indexStack;
-                if (indexStack != null && mainList != null && has.Count != 0)
+                if (indexStack != null && mainList != null && indexStack.Count != 0)
                 {
-                    int lIndexCounter;
+                    int index;
                     // The index on top of the stack points at the next handler to call. Once it
                     // reaches the list count, the chain is finished.
-                    if ((lIndexCounter = has.Peek()) < mainList.Count)
+                    if ((index = indexStack.Peek()) < mainList.Count)
                     {
-                        main_Delegate nextHandler = mainList[lIndexCounter];
-                        Args nextarg0 = arg0; System.Collections.Generic.Stack<int> nextIntStack = has; nextIntStack.Pop();
+                        main_Delegate nextHandler = mainList[index];
+                        indexStack.Pop();
                         // The index is increased before the handler is called, so when that
                         // handler calls next, the following handler or the body runs instead of
                         // the same handler again. With two handlers, the indices go 0, then 1,
                         // then 2, and 2 reaches the body.
-                        nextIntStack.Push(lIndexCounter + 1); nextHandler(nextarg0);
+                        indexStack.Push(index + 1); nextHandler(arg0);
                         return;
                     }
                 }
@@ -649,15 +648,14 @@ namespace Dynamics.AX.Application
             public static void nextRun(DLWICProcessCodaFile instance, FileUploadTemporaryStorageResult arg0)
             {
                 System.Collections.Generic.Stack<int> indexStack = DLWICProcessCodaFile.getRunChainStack();
-                System.Collections.Generic.Stack<int> has = indexStack;
-                if (indexStack != null && runList != null && has.Count != 0)
+                if (indexStack != null && runList != null && indexStack.Count != 0)
                 {
-                    int lIndexCounter;
-                    if ((lIndexCounter = has.Peek()) < runList.Count)
+                    int index;
+                    if ((index = indexStack.Peek()) < runList.Count)
                     {
-                        run_Delegate nextHandler = runList[lIndexCounter];
-                        FileUploadTemporaryStorageResult nextarg0 = arg0; System.Collections.Generic.Stack<int> nextIntStack = has; nextIntStack.Pop();
-                        nextIntStack.Push(lIndexCounter + 1); nextHandler(nextarg0);
+                        run_Delegate nextHandler = runList[index];
+                        indexStack.Pop();
+                        indexStack.Push(index + 1); nextHandler(arg0);
                         return;
                     }
                 }
