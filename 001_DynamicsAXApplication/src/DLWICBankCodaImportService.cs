@@ -36,9 +36,8 @@ namespace Dynamics.AX.Application
             [DebuggerHidden]
             public static void invokeNextProcess(DLWICBankCodaImportService instance, DLWICBankCodaImportDataContract arg0)
             {
-                Stack<int> checker = instance.getCallStack("process");
-                var stack = checker;
-                if (checker == null || processList == null || stack.Count == 0)
+                Stack<int> stack = instance.getCallStack("process");
+                if (stack == null || processList == null || stack.Count == 0)
                 {
                     instance.processImplementation(arg0);
                     return;
@@ -61,12 +60,9 @@ namespace Dynamics.AX.Application
                     return;
                 }
                 void_DLWICBankCodaImportService_process_DLWICBankCodaImportDataContract delegateInstance = processList[index];
-                DLWICBankCodaImportService delegateInstanceArg0 = instance;
-                DLWICBankCodaImportDataContract delegateInstanceArg1 = arg0;
-                var stackClosure = stack;
-                stackClosure.Pop();
-                stackClosure.Push(index + 1);
-                delegateInstance(delegateInstanceArg0, delegateInstanceArg1);
+                stack.Pop();
+                stack.Push(index + 1);
+                delegateInstance(instance, arg0);
             }
         }
 
@@ -131,7 +127,7 @@ private void __InitFields()
 
         public void processImplementation([In] DLWICBankCodaImportDataContract _dataContract)
         {
-            bool ret = false;
+            bool inPublisherScope = false;
             XppPrePostArgs xppPrePostArgs = null;
             BankAccountTable   bankAccountTable;
             SetPrefixGuard  setprefix;
@@ -139,7 +135,7 @@ private void __InitFields()
             try
             {
                 Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter("xppSource://Source/BRALERIXIsabelConnector\\AxClass_DLWICBankCodaImportService.xpp", "Dynamics.AX.Application.DLWICBankCodaImportService::process", 29u);
-                ret = ManagedSessionState.EnterPublisherScope("class:DLWICBankCodaImportService.process", 1, "ixsalio");
+                inPublisherScope = ManagedSessionState.EnterPublisherScope("class:DLWICBankCodaImportService.process", 1, "ixsalio");
                 if (DLWICBankCodaImportService.preProcessHandler != null || DLWICBankCodaImportService.postProcessHandler != null)
                 {
                     xppPrePostArgs = new XppPrePostArgs(this);
@@ -156,7 +152,7 @@ private void __InitFields()
                 bankAccountTable = new BankAccountTable();
                 bankAccountTable.Search(bankAccountTable.__tablehandle());
                 PredefinedFunctions.Where(PredefinedFunctions.newBinNode(PredefinedFunctions.newFieldExpr(bankAccountTable, BankAccountTable.__k_IBAN_ID), PredefinedFunctions.newFieldExpr(bankAccountTable, PredefinedFunctions.Fieldname2id(bankAccountTable.__tablehandle(), "DLWICEnableBankStatementIntegration")), BinOp.LogicalAnd), bankAccountTable);
-                while (((Common)bankAccountTable).NextRec())
+                while (bankAccountTable.NextRec())
                 {
                     setprefix = SetPrefixGuard.CreateSetPrefixGuard();
                     try
@@ -166,9 +162,9 @@ private void __InitFields()
                             bankAccountTable.AccountID
                         };
                         setprefix.PushPrefix(PredefinedFunctions.strfmt(LabelHelper.GetLabel("DLWIC", "DLWIC00073"), args));
-                        int check = PredefinedFunctions.SwapOutRetryCount();
+                        int retryCount = PredefinedFunctions.SwapOutRetryCount();
                         System.IntPtr savepoint = new System.IntPtr();
-                        int tmp = PredefinedFunctions.TryStart(ref savepoint);
+                        int tryNesting = PredefinedFunctions.TryStart(ref savepoint);
                         int levelCount = PredefinedFunctions.TryBlockLevelCount();
 
                         try
@@ -184,7 +180,7 @@ private void __InitFields()
                                 CLRInterop.setCLRException(ex);
                                 PredefinedFunctions.ttsabort();
 
-                                if (tmp != 0)
+                                if (tryNesting != 0)
                                 {
                                     throw;
                                 }
@@ -198,9 +194,9 @@ private void __InitFields()
                         }
                         finally
                         {
-                            System.IntPtr delprefixlocalvar = PredefinedFunctions.delprefix(savepoint);
+                            PredefinedFunctions.delprefix(savepoint);
                             PredefinedFunctions.SetTryBlockLevelCount(levelCount);
-                            PredefinedFunctions.ReplaceRetryCount(check);
+                            PredefinedFunctions.ReplaceRetryCount(retryCount);
                         }                           
                     }
                     finally
@@ -214,7 +210,7 @@ private void __InitFields()
                 if (DLWICBankCodaImportService.postProcessHandler != null)
                 {
                     xppPrePostArgs.setArg("_dataContract", _dataContract);
-                    xppPrePostArgs.setCalledWhen(XppEventHandlerCalledWhen.XppEventHandlerCalledWhen_Post);
+                    xppPrePostArgs.setCalledWhen(XppEventHandlerCalledWhen.Post);
                     DLWICBankCodaImportService.postProcessHandler(xppPrePostArgs);
                     
                 }
@@ -222,7 +218,7 @@ private void __InitFields()
             finally
             {
                 Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit("xppSource://Source/BRALERIXIsabelConnector\\AxClass_DLWICBankCodaImportService.xpp", "Dynamics.AX.Application.DLWICBankCodaImportService::process", 29u);
-                if (ret)
+                if (inPublisherScope)
                 {
                     ManagedSessionState.LeavePublisherScope("class:DLWICBankCodaImportService.process", 1, "ixsalio");
                 }
@@ -267,8 +263,8 @@ private void __InitFields()
                 this.accountReport.Order(fieldList);
                 while (this.accountReport.NextRec())
                 {
-                    int check = PredefinedFunctions.SwapOutRetryCount();
-                    int tmp = PredefinedFunctions.TryStart(ref savepoint);
+                    int retryCount = PredefinedFunctions.SwapOutRetryCount();
+                    int tryNesting = PredefinedFunctions.TryStart(ref savepoint);
                     int levelCount = PredefinedFunctions.TryBlockLevelCount();
                     
                     try
@@ -289,7 +285,7 @@ private void __InitFields()
                                 CLRInterop.setCLRException(exception);
                                 PredefinedFunctions.ttsabort();
 
-                                if (tmp != 0)
+                                if (tryNesting != 0)
                                 {
                                     throw;
                                 }
@@ -321,7 +317,7 @@ private void __InitFields()
                     {
                         PredefinedFunctions.delprefix(savepoint);
                         PredefinedFunctions.SetTryBlockLevelCount(levelCount);
-                        PredefinedFunctions.ReplaceRetryCount(check);
+                        PredefinedFunctions.ReplaceRetryCount(retryCount);
                     }
                 }
                 
@@ -367,13 +363,13 @@ private void __InitFields()
                 Args  args;
                 bankCodaAccountStatement = new BankCodaAccountStatement();
                 bankCodaAccountStatement.Find(bankCodaAccountStatement.__tablehandle());
-                ((Common)bankCodaAccountStatement).FirstOnly();
+                bankCodaAccountStatement.FirstOnly();
                 PredefinedFunctions.Where(PredefinedFunctions.newBinNode(PredefinedFunctions.newFieldExpr(bankCodaAccountStatement, BankCodaAccountStatement.__k_AccountId_ID), new valueNode(_bankAccountTable.AccountID), BinOp.Equal), bankCodaAccountStatement);
                 FieldList  fieldList;
                 fieldList = new FieldList();
                 fieldList.Add(PredefinedFunctions.Fieldname2id(bankCodaAccountStatement.__tablehandle(), "CreatedDateTime"), 0);
-                ((Common)bankCodaAccountStatement).Order(fieldList);
-                ((Common)bankCodaAccountStatement).EndFind();
+                bankCodaAccountStatement.Order(fieldList);
+                bankCodaAccountStatement.EndFind();
                 if (TrueFalseHelper.TrueFalse(bankCodaAccountStatement))
                 {
                     args = (Args) new Args().VerifyKernelClass();

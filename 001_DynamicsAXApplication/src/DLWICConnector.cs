@@ -122,7 +122,7 @@ namespace Dynamics.AX.Application
             // offsets 0, 50, 100 and 112. The fourth request returns nothing and ends the loop, so
             // a short page still costs one more request.
             long offset = 0;
-            int pageSize = (int)isabelConnection.RequestPageSize;
+            int pageSize = isabelConnection.RequestPageSize;
             int pageCount;
 
             do
@@ -413,10 +413,10 @@ namespace Dynamics.AX.Application
             keyVaultCertificateTable.Find(keyVaultCertificateTable.__tablehandle());
             keyVaultCertificateTable.FirstOnly();
             PredefinedFunctions.Where(
-                (exprNode)PredefinedFunctions.newBinNode(
-                    (exprNode)PredefinedFunctions.newFieldExpr(keyVaultCertificateTable, KeyVaultCertificateTable.__k_Name_ID),
+                PredefinedFunctions.newBinNode(
+                    PredefinedFunctions.newFieldExpr(keyVaultCertificateTable, KeyVaultCertificateTable.__k_Name_ID),
                     new valueNode(_certificateName),
-                    18),
+                    BinOp.Equal),
                 keyVaultCertificateTable);
             keyVaultCertificateTable.EndFind();
 

@@ -300,7 +300,6 @@ namespace Microsoft.Dynamics.Ax.Xpp
 
         public static exprNode newFieldExpr(Common buffer, int field) { return new FieldNode { Field = TableStore.Name(field) }; }
         public static exprNode newBinNode(exprNode left, exprNode right, BinOp op) { return new BinNode { Left = left, Right = right, Op = op }; }
-        public static exprNode newBinNode(exprNode left, exprNode right, int op) { return newBinNode(left, right, (BinOp)op); }
         public static exprNode newNotNode(exprNode operand) { return new NotNode { Operand = operand }; }
         public static void Where(exprNode where, Common buffer) { buffer.where = where; }
 

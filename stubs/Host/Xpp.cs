@@ -12,7 +12,7 @@ using Dynamics.AX.Application;
 namespace Microsoft.Dynamics.Ax.Xpp
 {
     public enum CompilerElementType { @Class = 0, Form = 1 }
-    public enum XppEventHandlerCalledWhen { Pre = 0, Post = 1, XppEventHandlerCalledWhen_Pre = 0, XppEventHandlerCalledWhen_Post = 1 }
+    public enum XppEventHandlerCalledWhen { Pre = 0, Post = 1 }
     public enum BinOp { LogicalAnd = 13, Equal = 18 }
     public enum Types { String = 0, Container = 7 }
     public enum InfologLevel { Info = 0, Warning = 1, Error = 3 }
