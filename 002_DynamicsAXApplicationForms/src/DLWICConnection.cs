@@ -50,12 +50,12 @@ namespace Dynamics.AX.Application.Forms
 
         public void n()
         {
-            bool flag = false;
+            bool inPublisherScope = false;
             XppPrePostArgs args = null;
             try
             {
                 XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter("xppSource://Source/BRALERIXIsabelConnector\\AxForm_DLWICConnection.xpp", "Dynamics.AX.Application.Forms.DLWICConnection::run", 99U);
-                flag = ManagedSessionState.EnterPublisherScope("form:DLWICConnection.run", 1, "ixsalio");
+                inPublisherScope = ManagedSessionState.EnterPublisherScope("form:DLWICConnection.run", 1, "ixsalio");
                 ReflectionCallHelper.TrackFormInitializationMethodStarted("`run", this);
                 try
                 {
@@ -68,15 +68,15 @@ namespace Dynamics.AX.Application.Forms
                         }
                     }
                     string clientId = PredefinedFunctions.GetNullString();
-                    Dynamics.AX.Application.DLWICConnection item = new Dynamics.AX.Application.DLWICConnection();
-                    string str2 = PredefinedFunctions.GetNullString();
+                    Dynamics.AX.Application.DLWICConnection connection = new Dynamics.AX.Application.DLWICConnection();
+                    string code = PredefinedFunctions.GetNullString();
                     base.run();
-                    str2 = this.getCode();
-                    if (!string.IsNullOrEmpty(str2))
+                    code = this.getCode();
+                    if (!string.IsNullOrEmpty(code))
                     {
-                        clientId = EdtHelper.GetEdtStringTruncated(this.getClientId(str2), "DLWICClientId");
-                        item = Dynamics.AX.Application.DLWICConnection.findByClientId(clientId);
-                        this.DLWICConnection_ds.positionToRecord(item);
+                        clientId = EdtHelper.GetEdtStringTruncated(this.getClientId(code), "DLWICClientId");
+                        connection = Dynamics.AX.Application.DLWICConnection.findByClientId(clientId);
+                        this.DLWICConnection_ds.positionToRecord(connection);
                     }
                     if (DLWICConnection.j != null)
                     {
@@ -92,7 +92,7 @@ namespace Dynamics.AX.Application.Forms
             finally
             {
                 XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit("xppSource://Source/BRALERIXIsabelConnector\\AxForm_DLWICConnection.xpp", "Dynamics.AX.Application.Forms.DLWICConnection::run", 99U);
-                if (flag)
+                if (inPublisherScope)
                 {
                     ManagedSessionState.LeavePublisherScope("form:DLWICConnection.run", 1, "ixsalio");
                 }
@@ -128,12 +128,12 @@ namespace Dynamics.AX.Application.Forms
 
         public void o()
         {
-            bool flag = false;
+            bool inPublisherScope = false;
             XppPrePostArgs args = null;
             try
             {
                 XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter("xppSource://Source/BRALERIXIsabelConnector\\AxForm_DLWICConnection.xpp", "Dynamics.AX.Application.Forms.DLWICConnection::init", 106U);
-                flag = ManagedSessionState.EnterPublisherScope("form:DLWICConnection.init", 1, "ixsalio");
+                inPublisherScope = ManagedSessionState.EnterPublisherScope("form:DLWICConnection.init", 1, "ixsalio");
                 ReflectionCallHelper.TrackFormInitializationMethodStarted("`init", this);
                 try
                 {
@@ -165,7 +165,7 @@ namespace Dynamics.AX.Application.Forms
             finally
             {
                 XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit("xppSource://Source/BRALERIXIsabelConnector\\AxForm_DLWICConnection.xpp", "Dynamics.AX.Application.Forms.DLWICConnection::init", 106U);
-                if (flag)
+                if (inPublisherScope)
                 {
                     ManagedSessionState.LeavePublisherScope("form:DLWICConnection.init", 1, "ixsalio");
                 }
@@ -227,35 +227,29 @@ namespace Dynamics.AX.Application.Forms
                 object[] tokenData = ContainerHelper.connull;
                 string clientId = PredefinedFunctions.GetNullString();
                 Dynamics.AX.Application.DLWICConnection connection = new Dynamics.AX.Application.DLWICConnection();
-                string stringValue = PredefinedFunctions.GetNullString();
+                string code = PredefinedFunctions.GetNullString();
                 string refreshToken = PredefinedFunctions.GetNullString();
-                var result = default(System.DateTimeOffset);
-                stringValue = this.getCode();
-                if (!string.IsNullOrEmpty(stringValue))
+                var validUntil = default(System.DateTimeOffset);
+                code = this.getCode();
+                if (!string.IsNullOrEmpty(code))
                 {
-                    var clientIdValue = this.getClientId(stringValue);
-                    clientId = EdtHelper.GetEdtStringTruncated(clientIdValue, "DLWICClientId");
+                    clientId = EdtHelper.GetEdtStringTruncated(this.getClientId(code), "DLWICClientId");
                     connection = Dynamics.AX.Application.DLWICConnection.findByClientId(clientId, true);
                     if (connection.RecId == 0L)
                     {
-                        object[] args = new object[1];
-                        string format = LabelHelper.GetLabel("DLWIC", "DLWIC00063");
-                        args[0] = clientId;
-                        Global.error(PredefinedFunctions.strfmt(format, args));
+                        Global.error(PredefinedFunctions.strfmt(LabelHelper.GetLabel("DLWIC", "DLWIC00063"), new object[] { clientId }));
                     }
                     else
                     {
-                        tokenData = this.getInitialToken(stringValue);
+                        tokenData = this.getInitialToken(code);
                         if (PredefinedFunctions.qlen(tokenData) == 2)
                         {
-                            object[] tokenContainer = tokenData;
-                            refreshToken = CastHelper.ObjectToString(PredefinedFunctions.qpeek(tokenContainer, 1));
-                            var validTo = PredefinedFunctions.qpeek(tokenContainer, 2);
-                            var sourceAsDateTimeOffset = (validTo != null) ? (System.DateTimeOffset)System.Convert.ChangeType(validTo, typeof(System.DateTimeOffset)) : (System.DateTimeOffset)validTo;
-                            result = sourceAsDateTimeOffset;
+                            refreshToken = CastHelper.ObjectToString(PredefinedFunctions.qpeek(tokenData, 1));
+                            var validTo = PredefinedFunctions.qpeek(tokenData, 2);
+                            validUntil = (validTo != null) ? (System.DateTimeOffset)System.Convert.ChangeType(validTo, typeof(System.DateTimeOffset)) : (System.DateTimeOffset)validTo;
                             PredefinedFunctions.ttsbegin();
-                            connection.RefreshTokenValidTo = CastHelper.SysDateTimeToUtcdatetime(result.UtcDateTime);
-                            connection.RefreshTokenEdit(CastHelper.ToBoolean(1), refreshToken);
+                            connection.RefreshTokenValidTo = CastHelper.SysDateTimeToUtcdatetime(validUntil.UtcDateTime);
+                            connection.RefreshTokenEdit(true, refreshToken);
                             connection.Update();
                             PredefinedFunctions.ttscommit();
                             Global.info(LabelHelper.GetLabel("DLWIC", "DLWIC00024"));
@@ -296,7 +290,7 @@ namespace Dynamics.AX.Application.Forms
 
         private string getClientId([In] string _code)
         {
-            string str;
+            string result;
             try
             {
                 XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter("xppSource://Source/BRALERIXIsabelConnector\\AxForm_DLWICConnection.xpp", "Dynamics.AX.Application.Forms.DLWICConnection::getClientId", 80U);
@@ -310,30 +304,29 @@ namespace Dynamics.AX.Application.Forms
                         clientId = EdtHelper.GetEdtStringTruncated(CastHelper.ObjectToString(enumerator.Current()), "DLWICClientId");
                     }
                 }
-                str = clientId;
+                result = clientId;
             }
             finally
             {
                 XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit("xppSource://Source/BRALERIXIsabelConnector\\AxForm_DLWICConnection.xpp", "Dynamics.AX.Application.Forms.DLWICConnection::getClientId", 80U);
             }
-            return str;
+            return result;
         }
 
         [GeneratedCodeAttribute("xppc", "7.0.0.0")]
         public override void __InitMember()
         {
-            bool flag = false;
+            bool inPublisherScope = false;
             try
             {
                 XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter("xppSource://Source/BRALERIXIsabelConnector\\AxForm_DLWICConnection.xpp", "Dynamics.AX.Application.Forms.DLWICConnection::__InitMember", 0U);
-                flag = ManagedSessionState.EnterPublisherScope("form:DLWICConnection.__InitMember", 1, "ixsalio");
-                FormDataSource dataSource = (FormDataSource)this.dataSource("DLWICConnection");
-                this.DLWICConnection_ds = dataSource;
+                inPublisherScope = ManagedSessionState.EnterPublisherScope("form:DLWICConnection.__InitMember", 1, "ixsalio");
+                this.DLWICConnection_ds = (FormDataSource)this.dataSource("DLWICConnection");
             }
             finally
             {
                 XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit("xppSource://Source/BRALERIXIsabelConnector\\AxForm_DLWICConnection.xpp", "Dynamics.AX.Application.Forms.DLWICConnection::__InitMember", 0U);
-                if (flag)
+                if (inPublisherScope)
                 {
                     ManagedSessionState.LeavePublisherScope("form:DLWICConnection.__InitMember", 1, "ixsalio");
                 }
@@ -343,11 +336,11 @@ namespace Dynamics.AX.Application.Forms
         [GeneratedCodeAttribute("xppc", "7.0.0.0")]
         public override void __InitDataMethods()
         {
-            bool flag = false;
+            bool inPublisherScope = false;
             try
             {
                 XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter("xppSource://Source/BRALERIXIsabelConnector\\AxForm_DLWICConnection.xpp", "Dynamics.AX.Application.Forms.DLWICConnection::__InitDataMethods", 0U);
-                flag = ManagedSessionState.EnterPublisherScope("form:DLWICConnection.__InitDataMethods", 1, "ixsalio");
+                inPublisherScope = ManagedSessionState.EnterPublisherScope("form:DLWICConnection.__InitDataMethods", 1, "ixsalio");
                 this.addDisplayMethod(@"RefreshTokenEdit", 2, 0x10, PredefinedFunctions.Typename2id(@"DLWICRefreshTokenEdit"), 0, @"DLWICConnection", true);
                 this.addDisplayMethod(@"MainDataChangeCommon_ApplicationCommon_Extension.changeState_MDCF", 1, 0, 0, 0, @"DLWICConnection", true);
                 if (DLWICConnection.CreateFunctionForRegisteringExtensionDataMethodsUsedByFormExtensions == null)
@@ -359,7 +352,7 @@ namespace Dynamics.AX.Application.Forms
             finally
             {
                 XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit("xppSource://Source/BRALERIXIsabelConnector\\AxForm_DLWICConnection.xpp", "Dynamics.AX.Application.Forms.DLWICConnection::__InitDataMethods", 0U);
-                if (flag)
+                if (inPublisherScope)
                 {
                     ManagedSessionState.LeavePublisherScope("form:DLWICConnection.__InitDataMethods", 1, "ixsalio");
                 }
@@ -368,18 +361,18 @@ namespace Dynamics.AX.Application.Forms
 
         private Stack<int> getCallStack(string methodName)
         {
-            Stack<int> stack2;
+            Stack<int> stack;
             if (this.callStacks == null)
             {
                 this.callStacks = new Dictionary<string, Stack<int>>();
             }
-            if (this.callStacks.TryGetValue(methodName, out stack2))
+            if (this.callStacks.TryGetValue(methodName, out stack))
             {
-                return stack2;
+                return stack;
             }
-            stack2 = new Stack<int>();
-            this.callStacks.Add(methodName, stack2);
-            return stack2;
+            stack = new Stack<int>();
+            this.callStacks.Add(methodName, stack);
+            return stack;
         }
 
         private void releaseCallStack(string methodName)
@@ -542,12 +535,12 @@ namespace Dynamics.AX.Application.Forms
 
         internal static Form __InitializeExtDesign([In] FormRun formRun)
         {
-            bool flag = false;
+            bool inPublisherScope = false;
             Form form;
             try
             {
                 XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodEnter("xppSource://Source/BRALERIXIsabelConnector\\AxForm_DLWICConnection.xpp", "Dynamics.AX.Application.Forms.DLWICConnection::__InitializeExtDesign", 89U);
-                flag = ManagedSessionState.EnterPublisherScope("form:DLWICConnection.__InitializeExtDesign", 1, "ixsalio");
+                inPublisherScope = ManagedSessionState.EnterPublisherScope("form:DLWICConnection.__InitializeExtDesign", 1, "ixsalio");
                 Form buildForm = ((xFormRun)formRun).form();
                 FormBuildDesign formBuildDesign = null;
                 FormBuildControl formBuildControl = null;
@@ -565,7 +558,7 @@ namespace Dynamics.AX.Application.Forms
             finally
             {
                 XppExecutionTraces.Microsoft_Dynamics_AX_XppExecutionTraces.WriteEventXppMethodExit("xppSource://Source/BRALERIXIsabelConnector\\AxForm_DLWICConnection.xpp", "Dynamics.AX.Application.Forms.DLWICConnection::__InitializeExtDesign", 89U);
-                if (flag)
+                if (inPublisherScope)
                 {
                     ManagedSessionState.LeavePublisherScope("form:DLWICConnection.__InitializeExtDesign", 1, "ixsalio");
                 }

@@ -164,7 +164,6 @@ namespace Microsoft.Dynamics.Ax.Xpp
     {
         public static DateTime SysDateTimeToUtcdatetime(DateTime value) { return DateTime.SpecifyKind(value, DateTimeKind.Utc); }
         public static string ObjectToString(object value) { return value == null ? "" : value.ToString(); }
-        public static bool ToBoolean(int value) { return value != 0; }
     }
 
     public static class ContainerHelper
